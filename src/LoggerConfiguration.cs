@@ -128,26 +128,26 @@ namespace CTI.Utilities.Log
 
         private void ConfigurarOracleAppSetting()
         {
-            WriteToOracleAppSettings oracleConfig = new WriteToOracleAppSettings();
+            WriteToOracleAppSettings writeToOracleAppSettings = new WriteToOracleAppSettings();
 
-            oracleConfig.Validar();
+            writeToOracleAppSettings.Validar();
 
             // A missing minimunLevel setting leaves Oracle at Information; an unknown value makes
             // Enum.Parse throw.
             Log.LogEventLevel minimunLevel = LogEventLevel.Information;
-            if (oracleConfig.MinimunLevel != null)
+            if (writeToOracleAppSettings.MinimunLevel != null)
             {
-                minimunLevel = oracleConfig.MinimunLevel.Value;
+                minimunLevel = writeToOracleAppSettings.MinimunLevel.Value;
             }
 
             // Validar already threw if the switch key is present but a required value is missing,
             // so here all three Oracle values are non-empty.
-            if (oracleConfig.Habilitado())
+            if (writeToOracleAppSettings.Habilitado())
             {
                 WriteToOracle(
-                    oracleConfig.ConnectionString,
-                    oracleConfig.TableName,
-                    oracleConfig.Driver,
+                    writeToOracleAppSettings.ConnectionString,
+                    writeToOracleAppSettings.TableName,
+                    writeToOracleAppSettings.Driver,
                     minimunLevel
                 );
             }
@@ -155,11 +155,11 @@ namespace CTI.Utilities.Log
 
         private void ConfigurarEmailAppSetting()
         {
-            WriteToEmailAppSettings emailConfig = new WriteToEmailAppSettings();
+            WriteToEmailAppSettings writeToEmailAppSettings = new WriteToEmailAppSettings();
 
-            emailConfig.Validar();
+            writeToEmailAppSettings.Validar();
 
-            if (emailConfig.Habilitado())
+            if (writeToEmailAppSettings.Habilitado())
             {
                 int port = 25;
                 string subject = "";
@@ -167,34 +167,34 @@ namespace CTI.Utilities.Log
 
                 Log.LogEventLevel minimunLevel = LogEventLevel.Error;
 
-                if (!string.IsNullOrEmpty(emailConfig.Port))
+                if (!string.IsNullOrEmpty(writeToEmailAppSettings.Port))
                 {
                     // Convert.ToInt32 throws FormatException on a non-numeric port value, which
                     // stops configuration.
-                    port = Convert.ToInt32(emailConfig.Port);
+                    port = Convert.ToInt32(writeToEmailAppSettings.Port);
                 }
 
-                if (!string.IsNullOrEmpty(emailConfig.Subject))
+                if (!string.IsNullOrEmpty(writeToEmailAppSettings.Subject))
                 {
-                    subject = emailConfig.Subject;
+                    subject = writeToEmailAppSettings.Subject;
                 }
 
                 // Credentials are built only when a user name is set; a password or domain given
                 // alone is ignored.
-                if (!string.IsNullOrEmpty(emailConfig.UserName))
+                if (!string.IsNullOrEmpty(writeToEmailAppSettings.UserName))
                 {
-                    credentials = GetCredentials(emailConfig);
+                    credentials = GetCredentials(writeToEmailAppSettings);
                 }
 
-                if (emailConfig.MinimunLevel != null)
+                if (writeToEmailAppSettings.MinimunLevel != null)
                 {
-                    minimunLevel = emailConfig.MinimunLevel.Value;
+                    minimunLevel = writeToEmailAppSettings.MinimunLevel.Value;
                 }
 
                 WriteToEmail(
-                        emailConfig.From,
-                        emailConfig.To,
-                        emailConfig.MailServer,
+                        writeToEmailAppSettings.From,
+                        writeToEmailAppSettings.To,
+                        writeToEmailAppSettings.MailServer,
                         port,
                         subject,
                         credentials,
@@ -332,12 +332,12 @@ namespace CTI.Utilities.Log
             return sb.ToString();
         }
 
-        private static NetworkCredential GetCredentials(WriteToEmailAppSettings emailConfig)
+        private static NetworkCredential GetCredentials(WriteToEmailAppSettings writeToEmailAppSettings)
         {
-            NetworkCredential credentials = new NetworkCredential(emailConfig.UserName, emailConfig.Password);
-            if (!string.IsNullOrEmpty(emailConfig.Domain))
+            NetworkCredential credentials = new NetworkCredential(writeToEmailAppSettings.UserName, writeToEmailAppSettings.Password);
+            if (!string.IsNullOrEmpty(writeToEmailAppSettings.Domain))
             {
-                credentials.Domain = emailConfig.Domain;
+                credentials.Domain = writeToEmailAppSettings.Domain;
             }
             return credentials;
         }
