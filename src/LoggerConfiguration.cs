@@ -134,7 +134,7 @@ namespace CTI.Utilities.Log
 
             // A missing minimunLevel setting leaves Oracle at Information; an unknown value makes
             // Enum.Parse throw.
-            Log.LogEventLevel minimunLevel = LogEventLevel.Information;
+            LogEventLevel minimunLevel = LogEventLevel.Information;
             if (writeToOracleAppSettings.MinimunLevel != null)
             {
                 minimunLevel = writeToOracleAppSettings.MinimunLevel.Value;
@@ -165,7 +165,7 @@ namespace CTI.Utilities.Log
                 string subject = "";
                 ICredentialsByHost credentials = null;
 
-                Log.LogEventLevel minimunLevel = LogEventLevel.Error;
+                LogEventLevel minimunLevel = LogEventLevel.Error;
 
                 if (!string.IsNullOrEmpty(writeToEmailAppSettings.Port))
                 {
@@ -209,7 +209,7 @@ namespace CTI.Utilities.Log
 
             if (writeToFileAppSettings.Habilitado())
             {
-                Log.LogEventLevel minimunLevel = LogEventLevel.Verbose;
+                LogEventLevel minimunLevel = LogEventLevel.Verbose;
                 if (writeToFileAppSettings.MinimunLevel != null)
                 {
                     minimunLevel = writeToFileAppSettings.MinimunLevel.Value;
@@ -270,7 +270,7 @@ namespace CTI.Utilities.Log
 
         private void AddEmailLogger(Serilog.LoggerConfiguration loggerConfig)
         {
-            Serilog.Sinks.Email.EmailConnectionInfo emailConnectionInfo = new EmailConnectionInfo()
+            EmailConnectionInfo emailConnectionInfo = new EmailConnectionInfo()
             {
                 FromEmail = emailConfig.FromEmail,
                 ToEmail = emailConfig.ToEmail,
